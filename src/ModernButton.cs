@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace AITextRewriter;
 
-internal sealed class ModernButton : Button
+internal sealed partial class ModernButton : Button
 {
     private bool hovered;
 
