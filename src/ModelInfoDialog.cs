@@ -1,0 +1,5 @@
+namespace AITextRewriter;
+
+internal sealed class ModelInfoDialog(LocalAi ai, ModelProfile profile) : Form
+{
+}
