@@ -184,6 +184,80 @@ public sealed class LocalAi(string dataRoot)
         return restored;
     }
 
+    /// <summary>
+    /// The recorded active and previous releases of a profile, checked as RewriteAsync checks them.
+    /// </summary>
+    internal (Release? Active, Release? Previous) Releases(ModelProfile profile)
+    {
+        ReleaseRecord record = LoadRecord();
+        Release? active = ActiveRelease(record, profile);
+        return (active, active is null || record.Models[profile].Previous is not Release previous ? null : Valid(previous));
+    }
+
+    /// <summary>
+    /// Downloads and verifies a newer release beside the active one, which becomes the previous.
+    /// </summary>
+    internal async Task UpdateAsync(ModelProfile profile, Release available, CancellationToken token)
+    {
+        Release active = Releases(profile).Active ?? throw new InvalidOperationException("Install the current model with Initial setup before updating it.");
+        Directory.CreateDirectory(Components);
+        if (new DriveInfo(Path.GetPathRoot(Path.GetFullPath(Components))!).AvailableFreeSpace < available.Size)
+        {
+            throw new InvalidOperationException("Not enough free disk space to download and verify the update while keeping the previous model.");
+        }
+        await DownloadAsync(ModelUri(profile, available), ModelPath(profile, available), available.Size, available.Sha256,
+            "The downloaded model did not pass size and SHA-256 verification. Active model unchanged.", _ => { }, token);
+        Activate(profile, available, active);
+    }
+
+    /// <summary>
+    /// Makes the previous release active again once its file is verified.
+    /// </summary>
+    internal async Task RestorePreviousAsync(ModelProfile profile, CancellationToken token)
+    {
+        (Release? active, Release? previous) = Releases(profile);
+        if (active is null || previous is null) throw new InvalidOperationException("No previous model release is recorded.");
+        if (!await IntactAsync(ModelPath(profile, previous), previous, token))
+        {
+            throw new InvalidDataException("The downloaded model did not pass size and SHA-256 verification. Active model unchanged.");
+        }
+        Activate(profile, previous, active);
+    }
+
+    private void Activate(ModelProfile profile, Release active, Release previous)
+    {
+        ReleaseRecord record = LoadRecord();
+        record.Models[profile] = new ModelReleases { Active = active, Previous = previous };
+        SaveRecord(record);
+    }
+
+    /// <summary>
+    /// Deletes the active release's file only; the record stays, so setup downloads it again.
+    /// Returns false when the file was already absent.
+    /// </summary>
+    internal bool Uninstall(ModelProfile profile)
+    {
+        if (Releases(profile).Active is not Release active) return false;
+        string components = Path.GetFullPath(Components);
+        var file = new FileInfo(Path.GetFullPath(ModelPath(profile, active)));
+        if (!file.FullName.StartsWith(components + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+        {
+            throw new InvalidOperationException("Model path is outside the components folder.");
+        }
+        // A linked folder anywhere from components down could lead the deletion elsewhere.
+        for (DirectoryInfo? folder = file.Directory; folder is not null && folder.FullName.Length >= components.Length; folder = folder.Parent)
+        {
+            if (folder.Exists && folder.Attributes.HasFlag(FileAttributes.ReparsePoint))
+            {
+                throw new InvalidOperationException("Cannot remove a model through a linked folder. Manage that location manually.");
+            }
+        }
+        if (!file.Exists) return false;
+        if (file.Attributes.HasFlag(FileAttributes.ReparsePoint)) throw new InvalidOperationException("Cannot remove a linked model file. Manage that file manually.");
+        file.Delete();
+        return true;
+    }
+
     private async Task<(string Name, Uri Url, long Size, string Sha256)[]> RuntimeAssetsAsync(bool cuda, CancellationToken token)
     {
         string[] names = cuda

@@ -290,6 +290,8 @@ internal sealed class MainForm : Form, IProgress<int>
             foreach (Control control in parent.Controls)
             {
                 if (control is ButtonBase or Label) control.Text = UiText.Refresh(control.Text);
+                // Editor cards draw their headings in the current language when repainted.
+                control.Invalidate();
                 Refresh(control);
             }
         }
@@ -299,7 +301,6 @@ internal sealed class MainForm : Form, IProgress<int>
         status.Text = statusText();
         tips.SetToolTip(profiles, UiText.T("Local model profile. Large profiles are experimental. Open Model info for download size and memory targets."));
         tips.SetToolTip(useOriginal, UiText.T("Puts the reviewed result back into the original input text."));
-        Invalidate(true);
     }
 
     private Button Button(string key, Action click)
