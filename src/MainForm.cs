@@ -13,13 +13,13 @@ internal sealed class MainForm : Form, IProgress<int>
     private readonly string dataRoot = LocalAi.DataRoot(AppContext.BaseDirectory, true);
     private readonly LocalAi ai;
     private readonly HardwareInfo hardware = HardwareInfo.Detect();
-    private readonly TextBox input = new() { Multiline = true, MaxLength = 12_000, ScrollBars = ScrollBars.Vertical, BorderStyle = BorderStyle.None, Dock = DockStyle.Fill, Font = new Font("Segoe UI", 11F) };
-    private readonly TextBox preview = new() { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, BorderStyle = BorderStyle.None, Dock = DockStyle.Fill, BackColor = Color.White, Font = new Font("Segoe UI", 11F) };
-    private readonly ComboBox profiles = new() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 270 };
-    private readonly ComboBox targets = new() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 130 };
+    internal readonly TextBox input = new() { Multiline = true, MaxLength = 12_000, ScrollBars = ScrollBars.Vertical, BorderStyle = BorderStyle.None, Dock = DockStyle.Fill, Font = new Font("Segoe UI", 11F) };
+    internal readonly TextBox preview = new() { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, BorderStyle = BorderStyle.None, Dock = DockStyle.Fill, BackColor = Color.White, Font = new Font("Segoe UI", 11F) };
+    internal readonly ComboBox profiles = new() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 270 };
+    internal readonly ComboBox targets = new() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 130 };
     private readonly ComboBox languages = new() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 110 };
     private readonly Label summary = new() { AutoSize = true, ForeColor = Color.FromArgb(88, 118, 105) };
-    private readonly Label status = new() { AutoSize = true, MaximumSize = new Size(820, 0), Padding = new Padding(8, 4, 0, 0) };
+    internal readonly Label status = new() { AutoSize = true, MaximumSize = new Size(820, 0), Padding = new Padding(8, 4, 0, 0) };
     private readonly FlowLayoutPanel translation = new() { AutoSize = true, Visible = false, Margin = Padding.Empty };
     private readonly ToolTip tips = new();
     private readonly List<Button> actions = [];
