@@ -338,7 +338,7 @@ public sealed class LocalAi(string dataRoot)
         File.Move(partial, path, overwrite: true);
     }
 
-    internal ReleaseRecord LoadRecord()
+    private ReleaseRecord LoadRecord()
     {
         if (!File.Exists(RecordPath)) return new ReleaseRecord();
         string json = File.ReadAllText(RecordPath);
@@ -347,7 +347,7 @@ public sealed class LocalAi(string dataRoot)
         catch (JsonException) { throw new InvalidDataException("Invalid model release record; restore it before using this profile."); }
     }
 
-    internal void SaveRecord(ReleaseRecord record)
+    private void SaveRecord(ReleaseRecord record)
     {
         Directory.CreateDirectory(dataRoot);
         string temp = RecordPath + ".tmp";
@@ -358,16 +358,16 @@ public sealed class LocalAi(string dataRoot)
     /// <summary>
     /// The recorded active release of a profile, or null when none was ever installed.
     /// </summary>
-    internal static Release? ActiveRelease(ReleaseRecord record, ModelProfile profile)
+    private static Release? ActiveRelease(ReleaseRecord record, ModelProfile profile)
         => record.Models.TryGetValue(profile, out ModelReleases? releases)
             ? Valid(releases.Active ?? throw new InvalidDataException("Missing active model release."))
             : null;
 
-    internal static Release Valid(Release release) => IsHex(release.Revision, 40) && release.Size > 0 && IsHex(release.Sha256, 64)
+    private static Release Valid(Release release) => IsHex(release.Revision, 40) && release.Size > 0 && IsHex(release.Sha256, 64)
         ? release
         : throw new InvalidDataException("Invalid model revision, size or SHA-256.");
 
-    internal static async Task<bool> IntactAsync(string path, Release release, CancellationToken token)
+    private static async Task<bool> IntactAsync(string path, Release release, CancellationToken token)
         => File.Exists(path) && new FileInfo(path).Length == release.Size && await Sha256Async(path, token) == release.Sha256;
 
     private static Task<string> Sha256Async(string path, CancellationToken token) => Task.Run(() =>
