@@ -345,6 +345,8 @@ internal sealed class MainForm : Form, IProgress<int>
         // Labels are refreshed on each opening, so a language switch applies without rebuilding.
         menu.Opening += (_, _) => { foreach (var item in items) item.Menu.Text = UiText.T(item.Key); };
         input.ContextMenuStrip = menu;
+        // Mono's TextBox brings its own menu, which would be shown instead of this one.
+        input.ContextMenu = null;
     }
 
     private void SaveCapture(string name)

@@ -25,6 +25,8 @@ internal static class UiDialog
             selectAll.Text = UiText.T("Select all"); selectAll.Enabled = textBox.TextLength > 0;
         };
         textBox.ContextMenuStrip = menu;
+        // Mono's TextBox brings its own menu, which would be shown instead of this one.
+        textBox.ContextMenu = null;
         // The menu is not disposed with the text box, so it is released explicitly.
         textBox.Disposed += (_, _) => menu.Dispose();
     }
