@@ -9,7 +9,6 @@ namespace AITextRewriter;
 internal sealed class MainForm : Form, IProgress<int>
 {
     private const string Sample = "This are a short test of local rewriting.";
-    private static readonly Color Accent = Color.FromArgb(54, 160, 130);
     private readonly string dataRoot = LocalAi.DataRoot(AppContext.BaseDirectory, true);
     private readonly LocalAi ai;
     private readonly HardwareInfo hardware = HardwareInfo.Detect();
