@@ -128,7 +128,8 @@ public sealed class LocalAi(string dataRoot)
         if (mode == RewriteMode.Translate && !RewritePolicy.Languages.Contains(language)) throw new ArgumentException("Choose a supported target language.");
         ReleaseRecord record = LoadRecord();
         Release? release = ActiveRelease(record, profile);
-        if (record.Runtime is null || release is null || !File.Exists(ServerPath) || !File.Exists(ModelPath(profile, release)))
+        string? modelPath = release is null ? null : ModelPath(profile, release);
+        if (record.Runtime is null || release is null || !File.Exists(ServerPath) || !File.Exists(modelPath))
         {
             throw new InvalidOperationException("Run Initial setup first.");
         }
@@ -136,11 +137,11 @@ public sealed class LocalAi(string dataRoot)
         {
             throw new InvalidDataException("Local runtime integrity verification failed. Run Initial setup to repair components; your original text is unchanged.");
         }
-        if (!await IntactAsync(ModelPath(profile, release), release, token))
+        if (!await IntactAsync(modelPath!, release, token))
         {
             throw new InvalidDataException("The downloaded model did not pass size and SHA-256 verification. Active model unchanged.");
         }
-        using Engine engine = await Engine.StartAsync(ServerPath, ModelPath(profile, release), hardware.Nvidia, token);
+        using Engine engine = await Engine.StartAsync(ServerPath, modelPath!, hardware.Nvidia, token);
         return await RewriteTextAsync(mode, text, language, engine.CompleteAsync, token, reportAdvisory);
     }
 
@@ -157,12 +158,13 @@ public sealed class LocalAi(string dataRoot)
         // Only Translate changes the language; the other modes keep the source's, as the engine names it.
         string target = mode == RewriteMode.Translate ? language : RewritePolicy.KnownLanguage(await Detect(text, token)) ?? SourceLanguage;
         IReadOnlyList<string> segments = RewritePolicy.Segments(source);
+        string baseInstruction = RewritePolicy.Instruction(mode, target, quotes.Count > 0);
         var output = new StringBuilder();
         int at = 0;
         for (int index = 0; index < segments.Count; index++)
         {
             string segment = segments[index];
-            string instruction = RewritePolicy.Instruction(mode, target, quotes.Count > 0);
+            string instruction = baseInstruction;
             if (mode == RewriteMode.Translate && segments.Count > 1)
             {
                 instruction += " Adjacent source context, for reference only and never to be output: " + RewritePolicy.TranslationReference(segments, index);
