@@ -62,7 +62,7 @@ internal sealed class MainForm : Form, IProgress<int>
         profiles.Margin = languages.Margin = new Padding(4, 9, 4, 4);
         settings.Controls.Add(profiles);
         settings.Controls.Add(Action("Initial setup", async () => await SetupAsync()));
-        settings.Controls.Add(Action("Model info", () => new ModelInfoDialog(ai, Profile).ShowDialog(this)));
+        settings.Controls.Add(Action("Model info", () => { using var dialog = new ModelInfoDialog(ai, Profile); dialog.ShowDialog(this); }));
         settings.Controls.Add(Action("Help", ShowHelp));
         settings.Controls.Add(cancel = Button("Cancel", () => running?.Cancel()));
         settings.Controls.Add(new Label { Text = UiText.T("Interface language"), AutoSize = true, Padding = new Padding(12, 12, 0, 0) });

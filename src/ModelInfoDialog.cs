@@ -30,11 +30,14 @@ internal sealed class ModelInfoDialog : Form
         AddButton("Check updates", async () => await CheckUpdatesAsync());
         UiDialog.InstallReadOnlyMenu(details);
         Controls.Add(details);
-        Controls.Add(new Label { Text = UiText.T("Selected model release and installation status"), Dock = DockStyle.Top, Height = 32, Font = new Font("Segoe UI Semibold", 11F) });
+        var heading = new Label { Text = UiText.T("Selected model release and installation status"), Dock = DockStyle.Top, Height = 32, Font = new Font("Segoe UI Semibold", 11F) };
+        Controls.Add(heading);
         Controls.Add(status);
         Controls.Add(buttons);
         // Focus starts on Close, so the details are not selected as the dialog opens.
         Shown += async (_, _) => { buttons.Controls[0].Focus(); await ShowDetailsAsync(); };
+        // Disposing a form does not release the fonts assigned to it or its controls.
+        Disposed += (_, _) => { heading.Font.Dispose(); Font.Dispose(); };
     }
 
     private LocalAi.Model Model => LocalAi.Catalogue[profile];

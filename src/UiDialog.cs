@@ -80,6 +80,7 @@ internal static class UiDialog
             dialog.Shown += (_, _) => ((Control)dialog.AcceptButton!).Focus();
             return dialog.ShowDialog(owner);
         }
-        finally { dialog.Dispose(); }
+        // Disposing the form does not release its assigned font, so the font is disposed after it.
+        finally { using (dialog.Font) dialog.Dispose(); }
     }
 }
