@@ -43,11 +43,10 @@ namespace AITextRewriter
         internal static string[] Split(this string text, char separator, int count, TrimmedSplit options)
             => text.Split([separator], count).Select(part => part.Trim()).ToArray();
 
-        // Mono's Windows Forms has no DeviceDpi, so the screen's DPI is read instead.
-        internal static int ScreenDpi
-        {
-            get { using Graphics graphics = Graphics.FromHwnd(IntPtr.Zero); return (int)graphics.DpiX; }
-        }
+        // Mono's Windows Forms has no DeviceDpi, so the screen's DPI is read, once, since paints ask for it.
+        private static readonly Lazy<int> Dpi = new(() => { using Graphics graphics = Graphics.FromHwnd(IntPtr.Zero); return (int)graphics.DpiX; });
+
+        internal static int ScreenDpi => Dpi.Value;
     }
 
     internal sealed partial class ModernButton
