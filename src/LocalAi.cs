@@ -270,7 +270,7 @@ public sealed class LocalAi(string dataRoot)
         {
             JsonNode? asset = (release?["assets"] as JsonArray)?.FirstOrDefault(node => Text(node?["name"]) == name);
             string? digest = Text(asset?["digest"]);
-            long size = asset?["size"] is JsonValue value && value.TryGetValue(out long length) ? length : 0;
+            long size = Number(asset?["size"]);
             // An asset without a verifiable digest and size is never installed.
             if (digest is null || !digest.StartsWith("sha256:", StringComparison.Ordinal) || !IsHex(digest[7..], 64) || size <= 0)
             {
@@ -295,7 +295,7 @@ public sealed class LocalAi(string dataRoot)
         JsonNode file = siblings.FirstOrDefault(node => Text(node?["rfilename"]) == model.File)
             ?? throw new InvalidDataException("The same model and quantization are no longer listed. No replacement was selected.");
         string? sha256 = Text(file["lfs"]?["sha256"]);
-        long size = file["lfs"]?["size"] is JsonValue value && value.TryGetValue(out long length) ? length : 0;
+        long size = Number(file["lfs"]?["size"]);
         if (sha256 is null || !IsHex(sha256, 64) || size <= 0) throw new InvalidDataException("No verifiable SHA-256 and size for the same model file.");
         return new Release(revision, size, sha256);
     }
@@ -382,6 +382,8 @@ public sealed class LocalAi(string dataRoot)
     private static bool IsHex(string? text, int length) => text is not null && Regex.IsMatch(text, $"^[0-9a-f]{{{length}}}$");
 
     private static string? Text(JsonNode? node) => node is JsonValue value && value.TryGetValue(out string? text) ? text : null;
+
+    private static long Number(JsonNode? node) => node is JsonValue value && value.TryGetValue(out long number) ? number : 0;
 
     private static string Site(string host) => Environment.GetEnvironmentVariable(MirrorVariable)?.TrimEnd('/') is { Length: > 0 } mirror ? mirror : "https://" + host;
 
