@@ -56,7 +56,7 @@ internal static class UiDialog
             };
             InstallReadOnlyMenu(message);
             var actions = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 52, FlowDirection = FlowDirection.RightToLeft };
-            Button Ok(string label, DialogResult value)
+            Button AddButton(string label, DialogResult value)
             {
                 var button = new Button { Text = UiText.T(label), DialogResult = value, AutoSize = true, MinimumSize = new Size(85, 36) };
                 actions.Controls.Add(button);
@@ -65,14 +65,14 @@ internal static class UiDialog
             if (buttons == MessageBoxButtons.YesNo)
             {
                 // The panel flows right to left, so adding No before Yes places Yes on the left.
-                var no = Ok("No", DialogResult.No);
-                var yes = Ok("Yes", DialogResult.Yes);
+                var no = AddButton("No", DialogResult.No);
+                var yes = AddButton("Yes", DialogResult.Yes);
                 dialog.CancelButton = no;
                 // Button2 makes No the Enter default for risky confirmations; Escape always maps
                 // to No.
                 dialog.AcceptButton = defaultButton == MessageBoxDefaultButton.Button2 ? no : yes;
             }
-            else { var ok = Ok("OK", DialogResult.OK); dialog.CancelButton = ok; dialog.AcceptButton = ok; }
+            else { var ok = AddButton("OK", DialogResult.OK); dialog.CancelButton = ok; dialog.AcceptButton = ok; }
             // The message fills what remains after the bottom-docked panel is laid out.
             dialog.Controls.Add(message); dialog.Controls.Add(actions);
             // Focus goes to the accept button once shown, so Enter confirms without first tabbing
