@@ -49,11 +49,10 @@ internal sealed partial class ModernButton : Button
 
     protected override void OnPaint(PaintEventArgs args)
     {
-        System.Drawing.Graphics graphics = args.Graphics;
         Color? parentColor = Parent?.BackColor;
         // A transparent parent colour cannot be cleared to, so a fixed light background is used in
         // its place. A missing parent gives white.
-        graphics.Clear(parentColor == Color.Transparent ? Color.FromArgb(243, 247, 245) : Parent?.BackColor ?? Color.White);
+        args.Graphics.Clear(parentColor == Color.Transparent ? Color.FromArgb(243, 247, 245) : parentColor ?? Color.White);
         args.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
         int radius = (int)(9 * DeviceDpi / 96f);
         using GraphicsPath path = ModernShape.Rounded(new Rectangle(0, 0, Width - 1, Height - 1), radius);
@@ -69,7 +68,7 @@ internal sealed partial class ModernButton : Button
         if (Focused && ShowFocusCues)
         {
             // Inset by 5 pixels so the focus rectangle stays clear of the rounded corners.
-            ControlPaint.DrawFocusRectangle(args.Graphics, System.Drawing.Rectangle.Inflate(ClientRectangle, -5, -5));
+            ControlPaint.DrawFocusRectangle(args.Graphics, Rectangle.Inflate(ClientRectangle, -5, -5));
         }
     }
 }
