@@ -249,11 +249,7 @@ public static class RewritePolicy
             if (char.IsHighSurrogate(next[end - 1])) end--;
             next = next[..end];
         }
-        return JsonSerializer.Serialize(new
-        {
-            previous = previous,
-            next = next
-        }, new JsonSerializerOptions
+        return JsonSerializer.Serialize(new { previous, next }, new JsonSerializerOptions
         {
             Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping
         }).Replace("<|", "\\u003C|", StringComparison.Ordinal);
