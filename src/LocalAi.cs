@@ -25,7 +25,7 @@ public sealed class LocalAi(string dataRoot)
     public const string MirrorVariable = "AITEXTREWRITER_MIRROR";
     // One fixed runtime release, so the engine's behaviour changes only with the program.
     private const string RuntimeTag = "b6500";
-    private const int InputLimit = 12_000;
+    internal const int InputLimit = 12_000;
     // Half the 4,096-token context, leaving the other half for the instruction and the segment.
     private const int OutputTokens = 2048;
     private const string SourceLanguage = "the language of the source document";

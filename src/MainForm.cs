@@ -12,7 +12,7 @@ internal sealed class MainForm : Form, IProgress<int>
     private readonly string dataRoot = LocalAi.DataRoot(AppContext.BaseDirectory, true);
     private readonly LocalAi ai;
     private readonly HardwareInfo hardware = HardwareInfo.Detect();
-    internal readonly TextBox input = new() { Multiline = true, MaxLength = 12_000, ScrollBars = ScrollBars.Vertical, BorderStyle = BorderStyle.None, Dock = DockStyle.Fill, Font = new Font("Segoe UI", 11F) };
+    internal readonly TextBox input = new() { Multiline = true, MaxLength = LocalAi.InputLimit, ScrollBars = ScrollBars.Vertical, BorderStyle = BorderStyle.None, Dock = DockStyle.Fill, Font = new Font("Segoe UI", 11F) };
     internal readonly TextBox preview = new() { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, BorderStyle = BorderStyle.None, Dock = DockStyle.Fill, BackColor = Color.White, Font = new Font("Segoe UI", 11F) };
     internal readonly ComboBox profiles = new() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 270 };
     internal readonly ComboBox targets = new() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 130 };
