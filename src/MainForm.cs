@@ -340,7 +340,7 @@ internal sealed class MainForm : Form, IProgress<int>
         var menu = new ContextMenuStrip();
         var items = new (string Key, Action Click)[] { ("Undo", input.Undo), ("Cut", input.Cut), ("Copy", input.Copy), ("Paste", input.Paste), ("Select all", input.SelectAll) }
             .Select(item => (item.Key, Menu: new ToolStripMenuItem(null, null, (_, _) => item.Click()))).ToArray();
-        menu.Items.AddRange(items.Select(item => (ToolStripItem)item.Menu).ToArray());
+        menu.Items.AddRange(items.Select(item => item.Menu).ToArray());
         // Labels are refreshed on each opening, so a language switch applies without rebuilding.
         menu.Opening += (_, _) => { foreach (var item in items) item.Menu.Text = UiText.T(item.Key); };
         input.ContextMenuStrip = menu;

@@ -40,17 +40,17 @@ internal static class QualityQa
         Directory.CreateDirectory(root);
         HardwareInfo hardware = HardwareInfo.Detect();
         LocalAi ai = new(root);
-        var log = new System.Collections.Generic.List<string> { hardware.Summary };
+        var log = new List<string> { hardware.Summary };
         try
         {
             ModelProfile profile = hardware.Recommended;
             // The progress callback overwrites progress.txt with the latest value, so an outside
             // observer sees only the current percentage.
-            await ai.SetupAsync(profile, hardware, new InlineProgress(value => File.WriteAllText(Path.Combine(root, "progress.txt"), value.ToString())), System.Threading.CancellationToken.None);
+            await ai.SetupAsync(profile, hardware, new InlineProgress(value => File.WriteAllText(Path.Combine(root, "progress.txt"), value.ToString())), CancellationToken.None);
             log.Add("PASS setup and hashes");
             var started = DateTime.UtcNow;
             string correction = await ai.RewriteAsync(RewriteMode.Correct, profile, hardware,
-                "This are a short test of local rewriting.", "English", System.Threading.CancellationToken.None);
+                "This are a short test of local rewriting.", "English", CancellationToken.None);
             log.Add("PASS inference: " + correction);
             log.Add("Seconds: " + (DateTime.UtcNow - started).TotalSeconds.ToString("F2"));
             // Catalan and Spanish samples in Professional mode test whether the requested language
@@ -62,7 +62,7 @@ internal static class QualityQa
             })
             {
                 string professional = await ai.RewriteAsync(RewriteMode.Professional, profile, hardware,
-                    sample, "English", System.Threading.CancellationToken.None);
+                    sample, "English", CancellationToken.None);
                 log.Add("Language preservation input: " + sample);
                 log.Add("Language preservation output: " + professional);
             }
