@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -48,7 +49,7 @@ public sealed record HardwareInfo(string Cpu, string Graphics, long DedicatedVra
         {
             try
             {
-                using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(nvidiaSmi, "--query-gpu=name,memory.total --format=csv,noheader,nounits")
+                using var process = Process.Start(new ProcessStartInfo(nvidiaSmi, "--query-gpu=name,memory.total --format=csv,noheader,nounits")
                 {
                     UseShellExecute = false,
                     CreateNoWindow = true,
